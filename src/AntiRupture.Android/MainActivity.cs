@@ -26,12 +26,14 @@ namespace AntiRupture.Droid
         public const string RANKING_LIST_FRAGMENT_TAG = "RankingList";
         public const string RUPTURE_LIST_FRAGMENT_TAG = "RuptureList";
         public const string HELP_FRAGMENT_TAG = "Help";
+        public const string BRAND_LIST_FRAGMENT_TAG = "BrandList";
         DrawerLayout mDrawerLayout;
         private SearchMapFragment searchMap;
         private AwardListFragment awardListFragment;
         private RankingListFragment rankingListFragment;
         private RuptureListFragment ruptureListFragment;
         private HelpFragment helpFragment;
+        private BrandListFragment brandListFragment;
         public ActionBarDrawerToggle mDrawerToggle { get; set; }
         public bool DrawerToggleEnabled { get; set; }
         protected override void OnCreate(Bundle savedInstanceState)
@@ -69,6 +71,7 @@ namespace AntiRupture.Droid
             rankingListFragment = new RankingListFragment();
             ruptureListFragment = new RuptureListFragment();
             helpFragment = new HelpFragment();
+            brandListFragment = new BrandListFragment();
 
             this.ReplaceFragment(searchMap, SEARCH_MAP_FRAGMENT_TAG);
         }
@@ -90,6 +93,9 @@ namespace AntiRupture.Droid
                     break;
                 case Resource.Id.navigation_ruptureLog:
                     this.ReplaceFragment(ruptureListFragment, RUPTURE_LIST_FRAGMENT_TAG);
+                    break;
+                case Resource.Id.navigation_brands:
+                    this.ReplaceFragment(brandListFragment, BRAND_LIST_FRAGMENT_TAG);
                     break;
                 case Resource.Id.navigation_help:
                     this.ReplaceFragment(helpFragment, HELP_FRAGMENT_TAG);

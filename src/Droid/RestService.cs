@@ -246,6 +246,14 @@ namespace AntiRupture
 
             var result = await response.Content.ReadAsStringAsync();
 
+            if (!response.IsSuccessStatusCode)
+            {
+                FailureRequest failureRequest = new FailureRequest();
+                failureRequest.SetResponse(response);
+                responseDelegate.Failure(failureRequest, identifier);
+                return;
+            }
+
             responseDelegate.Success(result, identifier);
 
         }
@@ -266,6 +274,14 @@ namespace AntiRupture
 
 
             var result = await response.Content.ReadAsStringAsync();
+
+            if (!response.IsSuccessStatusCode)
+            {
+                FailureRequest failureRequest = new FailureRequest();
+                failureRequest.SetResponse(response);
+                responseDelegate.Failure(failureRequest, identifier);
+                return;
+            }
 
             responseDelegate.Success(result, identifier);
 

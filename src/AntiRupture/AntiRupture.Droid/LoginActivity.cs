@@ -229,7 +229,10 @@ namespace AntiRupture.Droid
 
 	    protected override void AlertYesButtonAction(string identifier)
 	    {
-
+			if (identifier.Equals("DO_PASSWORD_RECOVERY"))
+			{
+				StartActivity(new Intent(this, typeof(PasswordRecoveryActivity)));
+			}
 	    }
 
 	    protected override void AlertNoButtonAction(string identifier)

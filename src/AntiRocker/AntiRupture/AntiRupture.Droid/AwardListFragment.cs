@@ -12,9 +12,7 @@ using Android.Gms.Maps;
 using Android.Gms.Maps.Model;
 using Android.Locations;
 using Android.Util;
-using AntiRocker.Shared.Services.Http;
 using Newtonsoft.Json;
-using AntiRocker.Shared;
 
 namespace AntiRupture.Droid
 {

@@ -4,8 +4,6 @@ using Android.App;
 using Android.Views;
 using Android.Widget;
 using Android.Content;
-using AntiRocker.Shared.Services.Http;
-using AntiRocker.Shared;
 
 namespace AntiRupture.Droid
 {

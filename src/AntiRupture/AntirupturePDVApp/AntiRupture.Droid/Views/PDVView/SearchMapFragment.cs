@@ -271,12 +271,16 @@ namespace AntiRupture.Droid
             {
                 _apiClient.Connect();
             }
+
+            SensorManager sensorManager = (SensorManager)Activity.GetSystemService(Context.SensorService);
+            sensorManager.RegisterListener(this, sensorManager.GetDefaultSensor(SensorType.RotationVector), SensorDelay.Ui);
         }
 
         public override async void OnPause()
         {
             base.OnPause();
             _mapFrag.OnPause();
+            ((SensorManager)Activity.GetSystemService(Context.SensorService)).UnregisterListener(this);
 
             if (_apiClient != null && _apiClient.IsConnected)
             {
