@@ -253,7 +253,10 @@ namespace Android.Support.V4.App
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
 
-        public Fragment FindFragmentByTag(string tag) => added.Where(a => a.tag == tag).Select(a => a.fragment).FirstOrDefault();
+        // The added fragments first, then those kept by the back stack.
+        public Fragment FindFragmentByTag(string tag) => added.Select(a => (a.fragment, a.tag))
+            .Concat(backStack.SelectMany(e => e.Ops).SelectMany(o => o.Removed))
+            .Where(a => a.tag == tag).Select(a => a.fragment).FirstOrDefault();
         public Fragment FindFragmentById(int id) => added.Where(a => a.container == id).Select(a => a.fragment).FirstOrDefault();
 
         internal void Dispatch(Action<Fragment> action)

@@ -547,7 +547,7 @@ namespace Android
                 var rows = list.Rows();
                 for (int i = 0; i < rows.Count; i++)
                 {
-                    text.Append(' ', depth * 2).AppendLine("row " + i + ": " + string.Join(" | ", All(rows[i]).OfType<TextView>().Where(t => t.Text != string.Empty).Select(Cell)));
+                    text.Append(' ', depth * 2).AppendLine("row " + i + ": " + string.Join(" | ", All(rows[i]).OfType<TextView>().Where(t => t.Text != string.Empty || t is CheckBox).Select(Cell)));
                 }
             }
             if (view is MapView mapView)
