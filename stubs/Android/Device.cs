@@ -181,6 +181,11 @@ namespace Android
             DataDir = dataDir ?? Directory.CreateTempSubdirectory("device").FullName;
             Directory.CreateDirectory(DataDir);
             App = app;
+            // A new phone runs the app in a new process: its static fields start from their defaults.
+            foreach (var field in app.GetTypes().Where(t => !t.IsGenericTypeDefinition).SelectMany(t => t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+            {
+                if (!field.IsLiteral && !field.IsInitOnly) { field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null); }
+            }
             resourceType = app.GetTypes().First(t => t.Name == "Resource" && t.IsClass && t.DeclaringType == null);
             foreach (var kind in resourceType.GetNestedTypes())
             {
