@@ -579,7 +579,7 @@ namespace Android
         static string Cell(TextView view)
         {
             var cell = view.Typeface?.IsBold == true ? "*" + view.Text + "*" : view.Text;
-            return view is CheckBox checkBox ? (checkBox.Checked ? "[x] " : "[ ] ") + cell : cell;
+            return view is CheckBox checkBox ? ((checkBox.Checked ? "[x] " : "[ ] ") + cell).Trim() : cell;
         }
 
         string Describe(View view)

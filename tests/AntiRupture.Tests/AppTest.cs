@@ -62,9 +62,9 @@ namespace AntiRupture.Tests
             return screen;
         }
 
-        protected string Login(string username = "joao.silva", string password = "senha123")
+        protected string Login(string username = "joao.silva", string password = "senha123", string language = "en")
         {
-            Start();
+            Start(language);
             return Do("type txtUsername " + username, "type txtPassword " + password, "tap btnLogin");
         }
 
