@@ -365,13 +365,8 @@ namespace Android.Support.V7.App
     public class AppCompatActivity : Android.Support.V4.App.FragmentActivity
     {
         public ActionBar SupportActionBar { get; private set; }
-        public Toolbar SupportToolbar { get; private set; }
 
-        public void SetSupportActionBar(Toolbar toolbar)
-        {
-            SupportToolbar = toolbar;
-            SupportActionBar = new ActionBar();
-        }
+        public void SetSupportActionBar(Toolbar toolbar) => SupportActionBar = new ActionBar();
     }
 
     public class AlertDialog : Android.App.Dialog

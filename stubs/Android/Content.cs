@@ -201,11 +201,10 @@ namespace Android.Graphics
 
     public class Typeface : Java.Lang.Object
     {
-        public string FamilyName { get; private set; }
         public TypefaceStyle Style { get; private set; }
         public bool IsBold => Style == TypefaceStyle.Bold;
 
-        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface { FamilyName = familyName, Style = style };
+        public static Typeface Create(string familyName, TypefaceStyle style) => new Typeface { Style = style };
     }
 }
 

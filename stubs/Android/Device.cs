@@ -450,7 +450,7 @@ namespace Android
                 case "type": Loop.Invoke(() => Find<TextView>(Arg(1)).Text = words.Length > 2 ? words[2] : string.Empty); break;
                 case "tap": Loop.Invoke(() => Find<View>(Arg(1)).PerformClick()); break;
                 case "focus": Loop.Invoke(() => Focus(Find<View>(Arg(1)))); break;
-                case "item": Loop.Invoke(() => { var list = Find<ListView>(Arg(1)); int n = (int)Number(2); list.PerformItemClick(list.Rows()[n], n); }); break;
+                case "item": Loop.Invoke(() => { Find<ListView>(Arg(1)).PerformItemClick((int)Number(2)); }); break;
                 case "menu": Loop.Invoke(() => { var nav = All(Top.content).OfType<NavigationView>().First(); nav.SelectItem(nav.Menu.First(m => NameOf(m.ItemId) == Arg(1))); }); break;
                 case "home": Loop.Invoke(() => Top.PerformOptionsItemSelected(new MenuItem(Android.Resource.Id.Home, "home"))); break;
                 case "back": Loop.Invoke(Back); break;
@@ -573,6 +573,10 @@ namespace Android
             if (view is ViewGroup group)
             {
                 foreach (var child in group.Children.ToList()) { Print(text, child, depth); }
+            }
+            if (view is NavigationView navigation)
+            {
+                navigation.Menu.ForEach(item => text.Append(' ', depth * 2).AppendLine(NameOf(item.ItemId) + " MenuItem \"" + item.Title + "\""));
             }
         }
 

@@ -30,9 +30,8 @@ namespace Android.Locations
 
     public class Location : Java.Lang.Object
     {
-        public Location(string provider) { Provider = provider; }
+        public Location(string provider) { }
 
-        public string Provider { get; }
         public double Latitude { get; set; }
         public double Longitude { get; set; }
         public double Altitude { get; set; }
@@ -524,11 +523,7 @@ namespace Android.Gms.Maps
             void OnFinish();
         }
 
-        public class CameraChangeEventArgs : EventArgs
-        {
-            public CameraChangeEventArgs(CameraPosition position) { Position = position; }
-            public CameraPosition Position { get; }
-        }
+        public class CameraChangeEventArgs : EventArgs { }
 
         public class InfoWindowClickEventArgs : EventArgs
         {
@@ -552,7 +547,7 @@ namespace Android.Gms.Maps
         public void MoveCamera(CameraUpdate update)
         {
             CameraPosition = update.Apply(CameraPosition);
-            CameraChange?.Invoke(this, new CameraChangeEventArgs(CameraPosition));
+            CameraChange?.Invoke(this, new CameraChangeEventArgs());
         }
 
         public void AnimateCamera(CameraUpdate update) => AnimateCamera(update, null);

@@ -293,22 +293,16 @@ namespace Android.Widget
     {
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id)
-            {
-                Parent = parent; View = view; Position = position; Id = id;
-            }
+            public ItemClickEventArgs(int position) { Position = position; }
 
-            public AdapterView Parent { get; }
-            public View View { get; }
             public int Position { get; }
-            public long Id { get; }
         }
 
         public AdapterView(Context context) : base(context) { }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
 
-        internal void PerformItemClick(View view, int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(this, view, position, position));
+        internal void PerformItemClick(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(position));
     }
 
     // Rows come from the adapter's GetView each time the list is laid out (shown).
@@ -399,8 +393,7 @@ namespace Android.Support.Design.Widget
     {
         public class NavigationItemSelectedEventArgs : EventArgs
         {
-            public NavigationItemSelectedEventArgs(bool handled, IMenuItem menuItem) { Handled = handled; MenuItem = menuItem; }
-            public bool Handled { get; set; }
+            public NavigationItemSelectedEventArgs(IMenuItem menuItem) { MenuItem = menuItem; }
             public IMenuItem MenuItem { get; }
         }
 
@@ -413,6 +406,6 @@ namespace Android.Support.Design.Widget
 
         public View GetHeaderView(int index) => Headers[index];
 
-        internal void SelectItem(MenuItem item) => NavigationItemSelected?.Invoke(this, new NavigationItemSelectedEventArgs(true, item));
+        internal void SelectItem(MenuItem item) => NavigationItemSelected?.Invoke(this, new NavigationItemSelectedEventArgs(item));
     }
 }
