@@ -76,7 +76,7 @@ namespace Android
 
         // Idle: no work ready, no await or request in flight, and nothing happened for quietMillis
         // (which lets the app's own timers fire); with delayed, no delayed work left either.
-        public void WaitIdle(bool delayed, int quietMillis = 600)
+        public void WaitIdle(bool delayed, int quietMillis = 300)
         {
             var limit = clock.ElapsedMilliseconds + 60000;
             while (true)
@@ -427,9 +427,9 @@ namespace Android
         }
 
         // Runs the app until it is idle, delayed work included, and shows the screen.
-        public string Idle()
+        public string Idle(int quietMillis = 300)
         {
-            Loop.WaitIdle(true);
+            Loop.WaitIdle(true, quietMillis);
             return Screen();
         }
 
@@ -444,10 +444,18 @@ namespace Android
             var words = command.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             string Arg(int i) => words.Length > i ? words[i] : throw new ArgumentException("usage: " + Help);
             double Number(int i) => double.Parse(Arg(i), CultureInfo.InvariantCulture);
+            bool watched = false;
             switch (words.FirstOrDefault())
             {
                 case "screen": break;
-                case "type": Loop.Invoke(() => Find<TextView>(Arg(1)).Text = words.Length > 2 ? words[2] : string.Empty); break;
+                case "type":
+                    Loop.Invoke(() =>
+                    {
+                        var field = Find<TextView>(Arg(1));
+                        field.Text = words.Length > 2 ? words[2] : string.Empty;
+                        watched = field.WatchesText;
+                    });
+                    break;
                 case "tap": Loop.Invoke(() => Find<View>(Arg(1)).PerformClick()); break;
                 case "focus": Loop.Invoke(() => Focus(Find<View>(Arg(1)))); break;
                 case "item": Loop.Invoke(() => { Find<ListView>(Arg(1)).PerformItemClick((int)Number(2)); }); break;
@@ -470,7 +478,8 @@ namespace Android
                 case "wait": Thread.Sleep((int)Number(1)); break;
                 default: throw new ArgumentException("usage: " + Help);
             }
-            return Idle();
+            // Typing into a field the app watches may start its own timers (a search waits for a pause).
+            return Idle(watched ? 1500 : 300);
         }
 
         void Back()

@@ -212,6 +212,8 @@ namespace Android.Widget
 
         public event EventHandler<Android.Text.AfterTextChangedEventArgs> AfterTextChanged;
 
+        internal bool WatchesText => AfterTextChanged != null;
+
         public void SetText(int resid) => Text = Device.Current.GetString(resid);
     }
 
