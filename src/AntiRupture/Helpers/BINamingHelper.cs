@@ -11,7 +11,6 @@ namespace AntiRupture
         private const string DEFAULT_SERVER = "http://localhost:5080";
 
         private static BINamingHelper instance;
-        private static readonly object _instanceLock = new object();
 
         public BIEnvironment CurrentEnvironment { get; private set; }
 
@@ -25,19 +24,16 @@ namespace AntiRupture
                 server = DEFAULT_SERVER;
             }
 
-            CurrentEnvironment = new BIEnvironment(server.Trim().TrimEnd('/'));
+            CurrentEnvironment = new BIEnvironment(server);
         }
 
         public static BINamingHelper GetInstance()
         {
-            lock (_instanceLock)
+            if (instance == null)
             {
-                if (instance == null)
-                {
-                    instance = new BINamingHelper();
-                }
-                return instance;
+                instance = new BINamingHelper();
             }
+            return instance;
         }
 
         public class BIEnvironment
@@ -48,7 +44,7 @@ namespace AntiRupture
             }
 
             /// <summary>
-            /// Base address of the backend, without the trailing slash.
+            /// Base address of the backend.
             /// </summary>
             public string Server { get; private set; }
         }

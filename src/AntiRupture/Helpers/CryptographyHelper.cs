@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -50,14 +49,8 @@ namespace AntiRupture
         /// <returns>The plain text.</returns>
         public static string Decrypt(string base64, string key)
         {
-            //Removendo espaços e quebras de linha (ex.: Base64 do Android com quebras a cada 76 caracteres).
-            string cleanBase64 = new string(base64.Where(c => !Char.IsWhiteSpace(c)).ToArray());
-            byte[] data = Convert.FromBase64String(cleanBase64);
-
-            if (data.Length <= IV_SIZE)
-            {
-                throw new CryptographicException("Invalid cipher text.");
-            }
+            //Convert ignora espaços e quebras de linha (Base64 do Android).
+            byte[] data = Convert.FromBase64String(base64);
 
             byte[] iv = new byte[IV_SIZE];
             Buffer.BlockCopy(data, 0, iv, 0, IV_SIZE);

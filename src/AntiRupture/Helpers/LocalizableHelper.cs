@@ -16,7 +16,6 @@ namespace AntiRupture
         private const string DEFAULT_LANGUAGE = "en";
 
         private static LocalizableHelper instance;
-        private static readonly object _instanceLock = new object();
 
         private Dictionary<string, Dictionary<string, string>> _texts;
 
@@ -25,33 +24,20 @@ namespace AntiRupture
             //Carregando os textos do arquivo embutido no app.
             using (Stream stream = typeof(LocalizableHelper).GetTypeInfo().Assembly.GetManifestResourceStream(RESOURCE_NAME))
             {
-                if (stream == null)
-                {
-                    throw new FileNotFoundException("Embedded resource not found: " + RESOURCE_NAME);
-                }
-
                 using (StreamReader reader = new StreamReader(stream))
                 {
                     _texts = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(reader.ReadToEnd());
                 }
             }
-
-            if (_texts == null)
-            {
-                _texts = new Dictionary<string, Dictionary<string, string>>();
-            }
         }
 
         public static LocalizableHelper GetInstance()
         {
-            lock (_instanceLock)
+            if (instance == null)
             {
-                if (instance == null)
-                {
-                    instance = new LocalizableHelper();
-                }
-                return instance;
+                instance = new LocalizableHelper();
             }
+            return instance;
         }
 
         /// <summary>
@@ -62,21 +48,16 @@ namespace AntiRupture
         /// <returns>The localized text, or the key itself when it is unknown.</returns>
         public string Get(string key, string languageIsoCode)
         {
-            if (key == null)
-            {
-                return null;
-            }
-
             string text;
             Dictionary<string, string> texts;
 
-            if (_texts.TryGetValue(GetLanguage(languageIsoCode), out texts) && texts != null && texts.TryGetValue(key, out text) && text != null)
+            if (_texts.TryGetValue(GetLanguage(languageIsoCode), out texts) && texts.TryGetValue(key, out text))
             {
                 return text;
             }
 
             //Caso o texto não exista no idioma, usa o inglês.
-            if (_texts.TryGetValue(DEFAULT_LANGUAGE, out texts) && texts != null && texts.TryGetValue(key, out text) && text != null)
+            if (_texts.TryGetValue(DEFAULT_LANGUAGE, out texts) && texts.TryGetValue(key, out text))
             {
                 return text;
             }
