@@ -459,7 +459,7 @@ namespace Android
                 case "tap": Loop.Invoke(() => Find<View>(Arg(1)).PerformClick()); break;
                 case "focus": Loop.Invoke(() => Focus(Find<View>(Arg(1)))); break;
                 case "item": Loop.Invoke(() => { Find<ListView>(Arg(1)).PerformItemClick((int)Number(2)); }); break;
-                case "menu": Loop.Invoke(() => { var nav = All(Top.content).OfType<NavigationView>().First(); nav.SelectItem(nav.Menu.First(m => NameOf(m.ItemId) == Arg(1))); }); break;
+                case "menu": Loop.Invoke(() => { var nav = All(Top.content).OfType<NavigationView>().FirstOrDefault() ?? throw new ArgumentException("no menu on the screen"); nav.SelectItem(nav.Menu.FirstOrDefault(m => NameOf(m.ItemId) == Arg(1)) ?? throw new ArgumentException("no " + Arg(1) + " in the menu")); }); break;
                 case "home": Loop.Invoke(() => Top.PerformOptionsItemSelected(new MenuItem(Android.Resource.Id.Home, "home"))); break;
                 case "back": Loop.Invoke(Back); break;
                 case "marker": Loop.Invoke(() => MapOnScreen().ShowInfoWindow((int)Number(1))); break;
@@ -517,7 +517,7 @@ namespace Android
 
         T Find<T>(string name) where T : View
         {
-            int id = IdOf("Id", name);
+            int id = resourceType.GetNestedType("Id").GetField(name) != null ? IdOf("Id", name) : throw new ArgumentException("no resource Id." + name);
             var view = OnScreen().FirstOrDefault(v => v.Id == id) ?? throw new ArgumentException("no " + name + " on the screen");
             return view as T ?? throw new ArgumentException(name + " is not a " + typeof(T).Name);
         }
