@@ -70,6 +70,12 @@ namespace AntiRupture.Droid
                 {
                     Action delayedAction = () =>
                     {
+                        // Shown again (animation restarted) or already removed by an earlier call: nothing to do.
+                        if (loadingView.Parent == null || loadIconView.Animation != null)
+                        {
+                            return;
+                        }
+
                         ((ViewGroup)loadingView.Parent).RemoveView(loadingView);
                         context.Window.ClearFlags(Android.Views.WindowManagerFlags.NotTouchable);
                     };

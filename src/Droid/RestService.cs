@@ -205,7 +205,7 @@ namespace AntiRupture
 				await asyncTask;
 
 			}
-			catch (Exception exception) when (exception is TimeoutException || exception is OperationCanceledException)
+			catch (Exception exception) when (exception is TimeoutException || exception is OperationCanceledException || exception is HttpRequestException)
 			{
 				requestCancellationToken.Cancel();
 				FailureRequest failureRequest = new FailureRequest();
@@ -232,7 +232,7 @@ namespace AntiRupture
         private static async Task RunGetAsync(string url, string identifier, IRestServiceResponseDelegate responseDelegate, CancellationToken ct)
         {
             
-			HttpClient client = new HttpClient();
+			using HttpClient client = new HttpClient();
 			client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Session.GetInstance().Autorization);
 
             url = BINamingHelper.GetInstance().CurrentEnvironment.Server + url;
@@ -241,7 +241,7 @@ namespace AntiRupture
 				url += "&IsoCode=" + Session.GetInstance().LanguageIsoCode;
             }
 
-            HttpResponseMessage response = await client.GetAsync(url, ct);
+            using HttpResponseMessage response = await client.GetAsync(url, ct);
 
 
             var result = await response.Content.ReadAsStringAsync();
@@ -261,16 +261,16 @@ namespace AntiRupture
 		private static async Task RunSendAsync(string url, string content, string method, string identifier, IRestServiceResponseDelegate responseDelegate, CancellationToken ct)
         {
 
-			HttpClient client = new HttpClient();
+			using HttpClient client = new HttpClient();
 			client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Basic", Session.GetInstance().Autorization);
 
             url = BINamingHelper.GetInstance().CurrentEnvironment.Server + url;
             
-			HttpRequestMessage httpRequestMessage = new HttpRequestMessage(new HttpMethod(method), url);
+			using HttpRequestMessage httpRequestMessage = new HttpRequestMessage(new HttpMethod(method), url);
 			httpRequestMessage.Content = new StringContent(content, Encoding.UTF8);
 			httpRequestMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
 
-			HttpResponseMessage response = await client.SendAsync(httpRequestMessage, ct);
+			using HttpResponseMessage response = await client.SendAsync(httpRequestMessage, ct);
 
 
             var result = await response.Content.ReadAsStringAsync();

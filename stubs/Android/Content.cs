@@ -123,6 +123,8 @@ namespace Android.OS
             Device.Current.Loop.Post(action, delayMillis);
             return true;
         }
+
+        public void RemoveCallbacks(Action action) => Device.Current.Loop.Remove(action);
     }
 
     public static class Build

@@ -57,6 +57,11 @@ namespace Android
             }
         }
 
+        public void Remove(Action action)
+        {
+            lock (gate) { queue.RemoveAll(q => q.action == action); }
+        }
+
         public void RunOnUiThread(Action action)
         {
             if (Thread.CurrentThread == thread) { action(); } else { Post(action); }
@@ -347,6 +352,7 @@ namespace Android
                     if (top != null && top.resumed) { top.PerformPause(); }
                     return;
                 }
+                otherApp = null;
                 if ((intent.Flags & ActivityFlags.ClearTask) != 0)
                 {
                     foreach (var activity in Enumerable.Reverse(stack.ToList())) { Destroy(activity); }

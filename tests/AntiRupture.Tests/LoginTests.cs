@@ -18,6 +18,11 @@ namespace AntiRupture.Tests
             Assert.Contains("txtPassword EditText hint \"Senha\"", screen);
             Assert.Contains("btnLogin Button \"Entrar\"", screen);
             Assert.Contains("btnForgotYourPassword TextView \"Esqueceu sua senha?\"", screen);
+
+            Phone.Dispose();
+            Phone = new Device(typeof(AntiRupture.Droid.SplashActivity).Assembly);
+            Phone.Launch();
+            Assert.StartsWith("[home screen]", Phone.Do("back"));
         }
 
         [Fact]
@@ -46,6 +51,14 @@ namespace AntiRupture.Tests
             var screen = Do("network " + network, "type txtUsername " + username, "type txtPassword " + password, "tap btnLogin");
             Assert.StartsWith("[LoginActivity]", screen);
             Assert.Contains("message TextView \"" + message, screen);
+        }
+
+        [Fact]
+        public void UnreachableServerShowsTheServiceAlert()
+        {
+            StopServer();
+            try { Assert.Contains("message TextView \"The service is unavailable", Login()); }
+            finally { StartServer(null); }
         }
 
         [Fact]

@@ -76,32 +76,31 @@ namespace AntiRupture.Droid
         /// <param name="noButton">No button.</param>
         public void ShowAlert(String identifier, String title, String message, String yesButton, String noButton)
         {
-            CustomDialogActivity dialog = new CustomDialogActivity(identifier, this.Activity)
-            {
-                Title = (title == null ? LocalizableHelper.GetInstance().Get("generic.attention", this.Resources.Configuration.Locale.Language) : title),
-                Message = message,
-                ButtonYesText = (yesButton == null ? "OK" : yesButton),
-                YesButtonAction = delegate (object sender, EventArgs e)
-                {
-                    this.AlertYesButtonAction(identifier);
-                }
-            };
-
-            if (noButton != null)
-            {
-                dialog.ButtonNoText = noButton;
-                dialog.NoButtonAction = delegate (object sender, EventArgs e)
-                {
-                    this.AlertNoButtonAction(identifier);
-                };
-            }
-            else
-            {
-                dialog.HideNoButton();
-            }
-
-
             this.Activity.RunOnUiThread(delegate {
+                CustomDialogActivity dialog = new CustomDialogActivity(identifier, this.Activity)
+                {
+                    Title = (title == null ? LocalizableHelper.GetInstance().Get("generic.attention", this.Resources.Configuration.Locale.Language) : title),
+                    Message = message,
+                    ButtonYesText = (yesButton == null ? "OK" : yesButton),
+                    YesButtonAction = delegate (object sender, EventArgs e)
+                    {
+                        this.AlertYesButtonAction(identifier);
+                    }
+                };
+
+                if (noButton != null)
+                {
+                    dialog.ButtonNoText = noButton;
+                    dialog.NoButtonAction = delegate (object sender, EventArgs e)
+                    {
+                        this.AlertNoButtonAction(identifier);
+                    };
+                }
+                else
+                {
+                    dialog.HideNoButton();
+                }
+
                 dialog.Show();
             });
         }
@@ -123,11 +122,8 @@ namespace AntiRupture.Droid
                     ActivityHelper.ShowLoadingView(this.Activity, loadIconView, loadAnimation, loadingView, backgroundColor);
                 }
 
+                IsShowingLoadView = true;
             });
-
-
-
-            IsShowingLoadView = true;
         }
 
         /// <summary>
@@ -138,11 +134,8 @@ namespace AntiRupture.Droid
             this.Activity.RunOnUiThread(delegate {
 
                 ActivityHelper.RemoveLoadingView(loadIconView, loadingView, this.Activity);
-
+                IsShowingLoadView = false;
             });
-        
-
-            IsShowingLoadView = false;
         }
 
         #endregion

@@ -158,6 +158,9 @@ namespace AntiRupture.Droid
 				catch (Exception e)
 				{
 					Log.Error("AntiRupture", "Failure when trying to recover user info: " + e);
+
+					ShowAlert(LOGIN_RESPONSE, null, LocalizableHelper.GetInstance().Get("login.message.failure", Resources.Configuration.Locale.Language), "OK", null);
+					return;
 				}
 
 				// Abrindo o app.

@@ -61,6 +61,7 @@ namespace AntiRupture.Droid
 			loadIconView = new ImageView(this);
 			loadAnimation = new RotateAnimation(0F, 360F, Dimension.RelativeToSelf, 0.5F, Dimension.RelativeToSelf, 0.5F);
 			loadingView = new RelativeLayout(this);
+			loadingView.AddView(loadIconView);
 
 			//Preparing load animation.
 			ActivityHelper.SetupLoadingView(this.loadIconView, loadAnimation, loadingView);
@@ -68,27 +69,27 @@ namespace AntiRupture.Droid
 
 		public void ShowAlert(String identifier, String title, String message, String yesButton, String noButton)
 		{
-			var dialog = new CustomDialogActivity(identifier, this);
-			dialog.Title = title ?? LocalizableHelper.GetInstance().Get("generic.attention", Resources.Configuration.Locale.Language);
-			dialog.Message = message;
-			dialog.ButtonYesText = (yesButton != null) ? yesButton : "OK";
-			dialog.YesButtonAction = (object sender, EventArgs e) => 
-			{
-				AlertYesButtonAction(identifier);
-			};
-
-			if (noButton != null)
-			{
-				dialog.ButtonNoText = noButton;
-				dialog.NoButtonAction = (object sender, EventArgs e) =>
-				{
-					AlertNoButtonAction(identifier);
-				};
-			} 
-			else dialog.HideNoButton();
-
 			RunOnUiThread(() =>
 			{
+				var dialog = new CustomDialogActivity(identifier, this);
+				dialog.Title = title ?? LocalizableHelper.GetInstance().Get("generic.attention", Resources.Configuration.Locale.Language);
+				dialog.Message = message;
+				dialog.ButtonYesText = (yesButton != null) ? yesButton : "OK";
+				dialog.YesButtonAction = (object sender, EventArgs e) => 
+				{
+					AlertYesButtonAction(identifier);
+				};
+
+				if (noButton != null)
+				{
+					dialog.ButtonNoText = noButton;
+					dialog.NoButtonAction = (object sender, EventArgs e) =>
+					{
+						AlertNoButtonAction(identifier);
+					};
+				} 
+				else dialog.HideNoButton();
+
 				dialog.Show();
 			});
 		}
@@ -99,9 +100,9 @@ namespace AntiRupture.Droid
 			{
 				if(!IsShowingLoadView)
 				    ActivityHelper.ShowLoadingView(this, loadIconView, loadAnimation, loadingView, backgroundColor);
-			});
 
-			IsShowingLoadView = true;
+				IsShowingLoadView = true;
+			});
 		}
 
 		public void RemoveLoadingView()
@@ -109,9 +110,8 @@ namespace AntiRupture.Droid
 			RunOnUiThread(() =>
 			{
 				ActivityHelper.RemoveLoadingView(loadIconView, loadingView, this);
+				IsShowingLoadView = false;
 			});
-
-			IsShowingLoadView = false;
 		}
 
 		public bool IsNetworkAvailable()

@@ -10,6 +10,9 @@ namespace AntiRupture.Droid
 	[Activity(Theme = "@style/SplashTheme", MainLauncher = true, NoHistory = true)]
 	public class SplashActivity : CustomActivity
 	{
+		private Android.OS.Handler handler = new Android.OS.Handler();
+		private Action action;
+
 		public SplashActivity()
 		{
 
@@ -37,12 +40,20 @@ namespace AntiRupture.Droid
 		{
 			base.OnResume();
 
-			Action action = new Action(() =>
+			action = new Action(() =>
 			{
 				this.StartActivity(new Intent(Android.App.Application.Context, typeof(LoginActivity)));
 			});
 
-			new Android.OS.Handler().PostDelayed(action, 2500);
+			handler.PostDelayed(action, 2500);
+		}
+
+		//Cancela a abertura da Login se o usuário sair da splash antes.
+		protected override void OnPause()
+		{
+			base.OnPause();
+
+			handler.RemoveCallbacks(action);
 		}
 
 	    protected override void AlertYesButtonAction(string identifier)
