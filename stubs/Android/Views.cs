@@ -378,6 +378,7 @@ namespace Android.Support.V4.Widget
         public bool IsOpen { get; set; }
 
         public void AddDrawerListener(IDrawerListener listener) { }
+        public void RemoveDrawerListener(IDrawerListener listener) { }
         public void CloseDrawers() => IsOpen = false;
     }
 }

@@ -52,6 +52,8 @@ namespace AntiRupture.Tests
             Assert.Contains("pdv_account_name TextView \"Drogaria Santo Amaro\"", Do("item SearchAccountListView 0"));
             Assert.Contains("SearchAccountListView ListView", Do("back"));
             Assert.Contains("search_map_esp_fuzzy_search EditText", Do("home"));
+            Do("focus search_map_esp_fuzzy_search", "type fullTextSearchEditText drogaria", "item SearchAccountListView 0");
+            Assert.Contains("SearchAccountListView ListView", Do("back"));
         }
 
         [Fact]
@@ -60,6 +62,7 @@ namespace AntiRupture.Tests
             Login();
             Assert.Contains("row 0: Drogaria Santo Amaro", Do("focus search_map_esp_fuzzy_search", "type fullTextSearchEditText drog"));
             Assert.DoesNotContain("row 0", Do("type fullTextSearchEditText dro"));
+            Assert.Contains("row 0: Drogaria Santo Amaro", Do("type fullTextSearchEditText drog"));
         }
 
         [Fact]
@@ -71,6 +74,8 @@ namespace AntiRupture.Tests
             var map = Do("item SearchAdressListView 0");
             Assert.Contains("marker 0 red -23.611,-46.653", map);
             Assert.DoesNotContain("marker 1", map);
+            map = Do("location off", "focus search_map_esp_fuzzy_search", "tap addressSelectorLayout", "type fullTextSearchEditText avenida vereador", "item SearchAdressListView 0");
+            Assert.Contains("marker 0 red -23.611,-46.653", map);
         }
     }
 }

@@ -30,7 +30,7 @@ namespace AntiRupture.Droid
         GoogleApiClient.IConnectionCallbacks,
         GoogleApiClient.IOnConnectionFailedListener
     {
-        private static View _searchListView;
+        private View _searchListView;
         private const String ACCOUNT_SEARCH_REQUEST = "AccountSearchRequest";
         private const String MAP_ADDRESS_SEARCH_REQUEST = "MapAddressSearchRequest";
         public const double RADIUS = 2000;
@@ -266,8 +266,8 @@ namespace AntiRupture.Droid
         private void OnTimedEvent(Object sender, ElapsedEventArgs e)
         {
             this.SearchForKeyword();
-            _Timer.Stop();
-            _Timer = null;
+            ((System.Timers.Timer)sender).Stop();
+            if (_Timer == sender) _Timer = null;
         }
         
 
@@ -297,7 +297,7 @@ namespace AntiRupture.Droid
                 }
                 else {
 
-                    if (_apiClient.IsConnected)
+                    if (_apiClient != null && _apiClient.IsConnected)
                     {
                         if (_LastAddressFullTextSearch != fullTextSearchEditText.Text)
                         {
@@ -335,10 +335,12 @@ namespace AntiRupture.Droid
 
                     if (_SearchContent == "Account")
                     {
+                        _LastAccountFullTextSearch = string.Empty;
                         this.AccountList.RemoveAll(item => true);
                         this.SearchListAccountAdapter.NotifyDataSetChanged();
                     }
                     else {
+                        _LastAddressFullTextSearch = string.Empty;
                         this.MapResultItemList.RemoveAll(item => true);
                         this.SearchListAddressAdapter.NotifyDataSetChanged();
                     }

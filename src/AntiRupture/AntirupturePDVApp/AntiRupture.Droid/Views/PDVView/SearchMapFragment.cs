@@ -123,6 +123,10 @@ namespace AntiRupture.Droid
             MainActivity.SupportActionBar.SetDisplayShowTitleEnabled(false);
             MainActivity.SupportActionBar.SetDisplayHomeAsUpEnabled(true);
 
+            if (mDrawerToggle != null)
+            {
+                drawerLayout.RemoveDrawerListener(mDrawerToggle);
+            }
             mDrawerToggle = new Android.Support.V7.App.ActionBarDrawerToggle((Activity)MainActivity, drawerLayout, toolbar,
                                                        Resource.String.DrawerOpen, Resource.String.DrawerClose);
             drawerLayout.AddDrawerListener(mDrawerToggle);
@@ -180,7 +184,7 @@ namespace AntiRupture.Droid
                 currentLocationLayout.Click += (object e, EventArgs i) =>
                 {
                     LocationManager lm = (LocationManager)MainActivity.GetSystemService(Context.LocationService);
-                    if (!lm.IsProviderEnabled(LocationManager.GpsProvider) || !lm.IsProviderEnabled(LocationManager.NetworkProvider))
+                    if (!lm.IsProviderEnabled(LocationManager.GpsProvider) && !lm.IsProviderEnabled(LocationManager.NetworkProvider))
                     {
                         string locationDisabledMessage = LocalizableHelper.GetInstance().Get("generic.location.disable", Resources.Configuration.Locale.Language);
                         string attentionText = LocalizableHelper.GetInstance().Get("generic.attention", Resources.Configuration.Locale.Language);
@@ -313,6 +317,12 @@ namespace AntiRupture.Droid
 
         public void OnConnected(Bundle bundle)
         {
+            //updates removed on pause are requested again on reconnect
+            if (_locRequest != null)
+            {
+                Android.Gms.Location.LocationServices.FusedLocationApi.RequestLocationUpdates(_apiClient, _locRequest, this);
+            }
+
             //lets make sure we load the location only on boot
             if (!_isBootedOnConnected)
             {
@@ -337,7 +347,10 @@ namespace AntiRupture.Droid
                         .Target(new LatLng(_currentLocation.Latitude, _currentLocation.Longitude))
                         .Zoom(13.5f)
                         .Build();
-                        Map.AnimateCamera(CameraUpdateFactory.NewCameraPosition(newCameraPosition), new MapAnimateCallback(this));
+                        if (Map != null)
+                        {
+                            Map.AnimateCamera(CameraUpdateFactory.NewCameraPosition(newCameraPosition), new MapAnimateCallback(this));
+                        }
                     });
                 }
                 else if (Map != null)
@@ -375,7 +388,7 @@ namespace AntiRupture.Droid
         public void OnLocationChanged(Android.Locations.Location location)
         {
             this._currentLocation = location;
-            var mGeomagneticField = new GeomagneticField((float)location.Latitude, (float)location.Longitude, (float)location.Altitude, DateTime.Now.Millisecond);
+            var mGeomagneticField = new GeomagneticField((float)location.Latitude, (float)location.Longitude, (float)location.Altitude, DateTimeOffset.Now.ToUnixTimeMilliseconds());
             _declination = mGeomagneticField.Declination;
         }
 
@@ -524,6 +537,13 @@ namespace AntiRupture.Droid
                 int index = 0;
                 foreach (Account account in AccountListByLocation)
                 {
+                    // An account without a geo point has no marker; the index keeps the marker titles on the list positions.
+                    if (account.Selling_Geo_Point == null)
+                    {
+                        index++;
+                        continue;
+                    }
+
                     double lat = double.Parse(account.Selling_Geo_Point.Split(',')[1], CultureInfo.InvariantCulture);
                     double lng = double.Parse(account.Selling_Geo_Point.Split(',')[0], CultureInfo.InvariantCulture);
 
@@ -567,6 +587,11 @@ namespace AntiRupture.Droid
 
         void UpdateCamera(float bearing)
         {
+            if (Map == null)
+            {
+                return;
+            }
+
             var oldPos = Map.CameraPosition;
 
             var pos = new CameraPosition.Builder(oldPos).Bearing(bearing).Build();
@@ -584,7 +609,7 @@ namespace AntiRupture.Droid
                 Map.MoveCamera(CameraUpdateFactory.NewCameraPosition(newCameraPosition));
                 Map.AnimateCamera(CameraUpdateFactory.NewCameraPosition(newCameraPosition), new MapAnimateCallback(this));
 
-                Android.Locations.Location location = Android.Gms.Location.LocationServices.FusedLocationApi.GetLastLocation(_apiClient);
+                Android.Locations.Location location = Android.Gms.Location.LocationServices.FusedLocationApi.GetLastLocation(_apiClient) ?? _currentLocation;
                 IsRefreshing = true;
                 ShowLoading();
                 GetAccountList(location.Latitude, location.Longitude, latitude, longitude);
@@ -660,6 +685,9 @@ namespace AntiRupture.Droid
                     {
                         Log.Error("AntiRupture", "Exception when trying to get webservice respose for account list: " + e);
                         Log.Error("AntiRupture", "Exception Response: " + response);
+
+                        var message = LocalizableHelper.GetInstance().Get("login.message.service-unnavailable", _parent.LanguageISOCode);
+                        _parent.ShowAlert(identifier, null, message, "OK", null);
                     }
                 }
                 finally
