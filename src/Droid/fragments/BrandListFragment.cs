@@ -30,6 +30,7 @@ namespace AntiRupture.Droid
 
             if (!IsNetworkAvailable())
             {
+                RemoveLoadingView();
                 ShowAlert("NO_NETWORK", null, LocalizableHelper.GetInstance().Get("generic.no.network", this.Resources.Configuration.Locale.Language), null, null);
             }
             else
@@ -92,6 +93,7 @@ namespace AntiRupture.Droid
                         if (rootObject.hasErrors)
                         {
                             Android.Util.Log.Info("brand", "has errors");
+                            _BrandListFragment.ShowAlert(identifier, null, Convert.ToString(rootObject.response), "OK", null);
                         }
                         else
                         {
@@ -110,6 +112,7 @@ namespace AntiRupture.Droid
                     if (identifier.Equals(BrandListFragment.BRAND_REQUEST))
                     {
                         Android.Util.Log.Info("brand", "exception");
+                        _BrandListFragment.ShowAlert(identifier, null, LocalizableHelper.GetInstance().Get("login.message.service-unnavailable", _BrandListFragment.LanguageISOCode), "OK", null);
                     }
                 }
             }

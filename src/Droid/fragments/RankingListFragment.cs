@@ -178,6 +178,7 @@ namespace AntiRupture.Droid
                         if (rootObject.hasErrors)
                         {
                             Android.Util.Log.Info("rupture", "has errors");
+                            _RankingListFragment.ShowAlert(identifier, null, Convert.ToString(rootObject.response), "OK", null);
                             return;
                         }
                         else
@@ -203,6 +204,7 @@ namespace AntiRupture.Droid
                     if (identifier.Equals(RankingListFragment.RANKING_REQUEST))
                     {
                         Android.Util.Log.Info("rupture", "exception");
+                        _RankingListFragment.ShowAlert(identifier, null, LocalizableHelper.GetInstance().Get("login.message.service-unnavailable", _RankingListFragment.LanguageISOCode), "OK", null);
                         return;
                     }
                 }

@@ -133,7 +133,7 @@ namespace AntiRupture.Droid
                             }
 
                             _RuptureListFragment.ActivityCallList.RemoveAll(item => true);
-                            _RuptureListFragment.ActivityCallList.AddRange(rootObject.queryResponse.data);
+                            _RuptureListFragment.ActivityCallList.AddRange(activityCallList ?? new List<ActivityCall>());
                             _RuptureListFragment.ActivityCallAdapter.NotifyDataSetChanged();
                         }
                     }
@@ -143,6 +143,7 @@ namespace AntiRupture.Droid
                     if (identifier.Equals(RuptureListFragment.ACTIVITY_REQUEST))
                     {
                         Android.Util.Log.Info("rupture", "exception");
+                        _RuptureListFragment.ShowAlert(identifier, null, LocalizableHelper.GetInstance().Get("login.message.service-unnavailable", _RuptureListFragment.LanguageISOCode), "OK", null);
                         return;
                     }
                 } 

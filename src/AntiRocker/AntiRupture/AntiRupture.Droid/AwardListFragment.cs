@@ -65,7 +65,7 @@ namespace AntiRupture.Droid
 								noActivityCallAwardFoundTV.Visibility = ViewStates.Visible;
 							}
 							_AwardListFragment.ActivityAwardCallList.RemoveAll(item => true);
-							_AwardListFragment.ActivityAwardCallList.AddRange(json.queryResponse.data);
+							_AwardListFragment.ActivityAwardCallList.AddRange(activityCalls ?? new List<ActivityCall>());
 							_AwardListFragment.ActivityCallAwardAdapter.NotifyDataSetChanged();
 						}
 					}
@@ -75,6 +75,7 @@ namespace AntiRupture.Droid
 					if(identifier.Equals(AWARD_REQUEST))
 					{
 						Android.Util.Log.Info("rupture", "exception");
+						_AwardListFragment.ShowAlert(identifier, null, LocalizableHelper.GetInstance().Get("login.message.service-unnavailable", _AwardListFragment.LanguageISOCode), "OK", null);
 					}
 				}
 			}

@@ -124,6 +124,7 @@ namespace AntiRupture.Droid
                         if (rootObject.hasErrors)
                         {
                             Log.Info("rupture", "has errors");
+                            _activity.ShowAlert(identifier, null, Convert.ToString(rootObject.response), "OK", null);
                         }
                         else
                         {
@@ -150,6 +151,7 @@ namespace AntiRupture.Droid
                     if (identifier.Equals(ACTIVITY_PRODUCT_REQUEST))
                     {
                         Log.Error("AntiRupture", "Exception when trying to get webservice respose for activity products: " + ex.ToString());
+                        _activity.ShowAlert(identifier, null, LocalizableHelper.GetInstance().Get("login.message.service-unnavailable", _activity.Resources.Configuration.Locale.Language), "OK", null);
                     }
                 }
             }
