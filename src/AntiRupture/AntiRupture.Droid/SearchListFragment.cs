@@ -566,6 +566,7 @@ namespace AntiRupture.Droid
                         if (result.hasErrors)
                         {
                             Android.Util.Log.Info("ActiveRupture", "Account Search Request has errors");
+                            this._SearchListFragment.ShowAlert(identifier, null, Convert.ToString(result.response), "OK", null);
                         }
                         else
                         {

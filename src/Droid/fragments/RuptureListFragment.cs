@@ -113,6 +113,7 @@ namespace AntiRupture.Droid
                         if (rootObject.hasErrors)
                         {
                             Android.Util.Log.Info("rupture", "has errors");
+                            _RuptureListFragment.ShowAlert(identifier, null, Convert.ToString(rootObject.response), "OK", null);
                             return;
                         }
                         else

@@ -49,6 +49,7 @@ namespace AntiRupture.Droid
 						if (json.hasErrors)
 						{
 							Android.Util.Log.Info("rupture", "has errors");
+							_AwardListFragment.ShowAlert(identifier, null, Convert.ToString(json.response), "OK", null);
 						}
 						else
 						{
