@@ -55,7 +55,7 @@ namespace AntiRupture.Droid
 						{
 							List<ActivityCall> activityCalls = json.queryResponse.data; 
 							_AwardListFragment.OriginalActivityAwardCallList = json.queryResponse.data;
-							var noActivityCallAwardFoundTV = ((Activity)_AwardListFragment.Activity).FindViewById<TextView>(Resource.Id.activity_call_no_data_label);
+							var noActivityCallAwardFoundTV = _AwardListFragment.Activity.FindViewById<TextView>(Resource.Id.activity_call_no_data_label);
 
 							if (activityCalls != null && activityCalls.Count > 0)
 							{
@@ -111,7 +111,7 @@ namespace AntiRupture.Droid
 			View view = inflater.Inflate(Resource.Layout.ActivityCallListLayout, container, false);
 
 			CustomActivity customActivityView = (CustomActivity) this.Activity;
-			Android.Support.V7.Widget.Toolbar toolbar= (Android.Support.V7.Widget.Toolbar)customActivityView.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbarAwardActivity);
+			Android.Support.V7.Widget.Toolbar toolbar= customActivityView.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.toolbarAwardActivity);
 
 			toolbar.Visibility = ViewStates.Visible;
 			TextView toolBarTV = (TextView)toolbar.FindViewById (Resource.Id.title);

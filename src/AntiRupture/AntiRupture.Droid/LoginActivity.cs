@@ -181,7 +181,7 @@ namespace AntiRupture.Droid
 			if (requestCode == RESULT_MESSAGE_CODE)
 			{
 				//MainActivity retorna uma mensagem de erro padrão na maioria das vezes.
-				if ((int)resultCode == (int)Result.Ok)
+				if (resultCode == Result.Ok)
 				{
 					var message = data.GetStringExtra(RESULT_MESSAGE_KEY);
 

@@ -432,9 +432,7 @@ namespace AntiRupture.Droid
         /// <param name="item">Item.</param>
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            int rsID = item.ItemId;
-
-            if (rsID == global::Android.Resource.Id.Home)
+            if (item.ItemId == global::Android.Resource.Id.Home)
             {
                 GoBack();
                 return true;

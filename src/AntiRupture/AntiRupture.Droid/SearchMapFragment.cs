@@ -106,10 +106,10 @@ namespace AntiRupture.Droid
                 Log.Error("OnActivityCreated", "Google Play Services is not installed");
             }
 
-            Android.Support.V7.Widget.Toolbar mainToolbar = ((Activity)MainActivity).FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.main_toolbar);
+            Android.Support.V7.Widget.Toolbar mainToolbar = MainActivity.FindViewById<Android.Support.V7.Widget.Toolbar>(Resource.Id.main_toolbar);
             mainToolbar.Visibility = ViewStates.Gone;
 
-            var drawerLayout = ((Activity)MainActivity).FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
+            var drawerLayout = MainActivity.FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
             var isNewView = false;
 
             if (_searchMapView == null)
@@ -127,7 +127,7 @@ namespace AntiRupture.Droid
             {
                 drawerLayout.RemoveDrawerListener(mDrawerToggle);
             }
-            mDrawerToggle = new Android.Support.V7.App.ActionBarDrawerToggle((Activity)MainActivity, drawerLayout, toolbar,
+            mDrawerToggle = new Android.Support.V7.App.ActionBarDrawerToggle(MainActivity, drawerLayout, toolbar,
                                                        Resource.String.DrawerOpen, Resource.String.DrawerClose);
             drawerLayout.AddDrawerListener(mDrawerToggle);
             mDrawerToggle.SyncState();
@@ -138,12 +138,11 @@ namespace AntiRupture.Droid
             {
                 fullTextSearchEditText.FocusChange += OnFocusChange;
             }
-            Android.Support.V4.App.FragmentManager childFragment = this.ChildFragmentManager;
             _mapFrag = (SupportMapFragment)ChildFragmentManager.FindFragmentById(Resource.Id.map);
             if (_mapFrag == null)
             {
                 _mapFrag = SupportMapFragment.NewInstance();
-                childFragment.BeginTransaction().Replace(Resource.Id.map, _mapFrag).Commit();
+                ChildFragmentManager.BeginTransaction().Replace(Resource.Id.map, _mapFrag).Commit();
             }
             _mapFrag.GetMapAsync(this);
 
@@ -223,7 +222,7 @@ namespace AntiRupture.Droid
             this._loadAnimation = new RotateAnimation(0f, 360f, Dimension.RelativeToSelf, .5f, Dimension.RelativeToSelf, .5f);
             this._loadAnimation.Duration = 2000;
             this._loadAnimation.FillAfter = true;
-            this._loadAnimation.RepeatCount = -1;
+            this._loadAnimation.RepeatCount = Android.Views.Animations.Animation.Infinite;
             this._loadAnimation.Interpolator = new LinearInterpolator();
             #endregion
 

@@ -54,7 +54,7 @@ namespace AntiRupture
         {
             get
             {
-                return Convert.ToBase64String(System.Text.ASCIIEncoding.UTF8.GetBytes(string.Format("{0}:{1}", this.UserInfo.Username, this.UserInfo.Password)));
+                return Convert.ToBase64String(Encoding.UTF8.GetBytes(string.Format("{0}:{1}", this.UserInfo.Username, this.UserInfo.Password)));
             }
         }
         public string SourcePlatform { get; set; }

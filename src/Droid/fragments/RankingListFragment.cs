@@ -122,7 +122,7 @@ namespace AntiRupture.Droid
 
             TextLabel.Text = UserRanking.Name;
 
-            RankingPosition = (TextView)view.FindViewById(Resource.Id.rankingUserPositionLabel); ;
+            RankingPosition = (TextView)view.FindViewById(Resource.Id.rankingUserPositionLabel);
             ActivitiesCount = (TextView)view.FindViewById(Resource.Id.rankingActivitiesCount);
             LastActivity = (TextView)view.FindViewById(Resource.Id.rankingLastSend);
 

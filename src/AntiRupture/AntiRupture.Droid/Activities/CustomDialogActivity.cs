@@ -59,7 +59,7 @@ namespace AntiRupture.Droid
 			this.Identifier = identifier;
 
 			//Setando um título a tela.
-			RequestWindowFeature((WindowFeatures.NoTitle).GetHashCode());
+			RequestWindowFeature((int)WindowFeatures.NoTitle);
 
 			//Carregando o layout.
 			this.SetContentView(Resource.Layout.Dialog);
