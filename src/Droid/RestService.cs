@@ -310,22 +310,22 @@ namespace AntiRupture
 			{
 				if (product.Selected)
 				{
-					var allocation1 = new Dictionary<string, object>
+					var activityProduct = new Dictionary<string, object>
 					{
 										{ "linkName", "Activity/Activity Product" },
 
 					};
 
-					var allocation1Payload = new Dictionary<string, string>
+					var activityProductPayload = new Dictionary<string, string>
 					{
 										{ "Product_Name.External_Id_1",  product.External_Id_1}
 					};
 
-					allocation1.Add("payload", allocation1Payload);
-					relatedBusinessObjects.Add(allocation1);
+					activityProduct.Add("payload", activityProductPayload);
+					relatedBusinessObjects.Add(activityProduct);
 				}
 			}
-            var root1Allocation = new Dictionary<string, object>
+            var insertOperation = new Dictionary<string, object>
 				{
 					{ "referenceId", "REF01" },
 					{ "operation", "Insert" },
@@ -334,29 +334,29 @@ namespace AntiRupture
 
 				};
 
-            var allocation2Payload = new Dictionary<string, string>
+            var updatePayload = new Dictionary<string, string>
 				{
 					{ "Status",  "Submitted"}
 				};
-            var root2Allocation = new Dictionary<string, object>
+            var updateOperation = new Dictionary<string, object>
 				{
 					{ "referenceId", "REF01" },
 					{ "operation", "Update" },
-					{"payload", allocation2Payload }
+					{"payload", updatePayload }
 				};            
 
 			var list = new List<object>
 				{
-					root1Allocation,
-					root2Allocation,
+					insertOperation,
+					updateOperation,
 				};
 
-            var root3Allocation = new Dictionary<string, object>
+            var dataRoot = new Dictionary<string, object>
 			{
 				{ "data", list }
 			};
 
-            string json = JsonConvert.SerializeObject(root3Allocation);
+            string json = JsonConvert.SerializeObject(dataRoot);
 
 			SendActivity(json, identifier, responseDelegate);
 

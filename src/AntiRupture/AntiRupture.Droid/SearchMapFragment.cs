@@ -45,7 +45,6 @@ namespace AntiRupture.Droid
         protected float[] _rotationMatrix = new float[16];
         public Android.Support.V7.App.ActionBarDrawerToggle mDrawerToggle { get; set; }
         private static MainActivity MainActivity { get; set; }
-        private MainActivity _activity { get => MainActivity; }
         public EditText fullTextSearchEditText { get; set; }
         public static Android.Locations.Location _mapLocation { get; set; }
         public Android.Locations.Location _currentLocation { get; set; }
@@ -153,7 +152,7 @@ namespace AntiRupture.Droid
             RelativeLayout searchAreaLayout = _searchMapView.FindViewById<RelativeLayout>(Resource.Id.search_map_search_this_area_layout);
             if (isNewView)
             {
-                searchAreaLayout.Click += (object e, EventArgs i) =>
+                searchAreaLayout.Click += (object sender, EventArgs e) =>
                 {
                     Android.Locations.Location lastLocation = Android.Gms.Location.LocationServices.FusedLocationApi.GetLastLocation(_apiClient);
                     if (IsRefreshing == false)
@@ -180,7 +179,7 @@ namespace AntiRupture.Droid
             View currentLocationLayout = _searchMapView.FindViewById<View>(Resource.Id.search_map_current_location_layout);
             if (isNewView)
             {
-                currentLocationLayout.Click += (object e, EventArgs i) =>
+                currentLocationLayout.Click += (object sender, EventArgs e) =>
                 {
                     LocationManager lm = (LocationManager)MainActivity.GetSystemService(Context.LocationService);
                     if (!lm.IsProviderEnabled(LocationManager.GpsProvider) && !lm.IsProviderEnabled(LocationManager.NetworkProvider))
@@ -330,7 +329,7 @@ namespace AntiRupture.Droid
                 var location = Android.Gms.Location.LocationServices.FusedLocationApi.GetLastLocation(_apiClient);
                 if (location == null)
                 {
-                    _activity.RunOnUiThread(() =>
+                    MainActivity.RunOnUiThread(() =>
                     {
                         // Location request is really just a data structure that specifies the frequency
                         // priority and interval to use in receiving regular location updates for the
@@ -379,7 +378,7 @@ namespace AntiRupture.Droid
 
         #region IOnConnectionFailedListener implementation
 
-        public void OnConnectionFailed(Android.Gms.Common.ConnectionResult bundle)
+        public void OnConnectionFailed(Android.Gms.Common.ConnectionResult result)
         {
             Log.Info("LocationClient", "Connection failed, attempting to reach google play services");
         }
@@ -456,8 +455,8 @@ namespace AntiRupture.Droid
         {
             if (identifier.Equals("INVALID_CREDENTIALS"))
             {
-                LoginActivity loginMenu = new LoginActivity();
-                loginMenu.ForceLogout(MainActivity);
+                LoginActivity loginActivity = new LoginActivity();
+                loginActivity.ForceLogout(MainActivity);
             }
             else if (identifier.Equals("LOCATION_DISABLE"))
             {
@@ -719,7 +718,7 @@ namespace AntiRupture.Droid
             internal MarkerInfoWindowAdapter(SearchMapFragment parent)
             {
                 this._parent = parent;
-                _mWindow = _parent._activity.LayoutInflater.Inflate(Resource.Layout.search_map_info_window, null);
+                _mWindow = MainActivity.LayoutInflater.Inflate(Resource.Layout.search_map_info_window, null);
             }
 
             public View GetInfoWindow(Marker marker)

@@ -36,13 +36,12 @@ namespace AntiRupture
 
         public string FullAddress()
         {
-            string cdSearchResultLine2 = string.Empty;
-            cdSearchResultLine2 = Selling_Address_Line_1;
-            cdSearchResultLine2 += Selling_Address_Number != null ? ", " + Selling_Address_Number : string.Empty;
-            cdSearchResultLine2 += Selling_Address_Line_2 != null ? ", " + Selling_Address_Line_2 : string.Empty;
-            cdSearchResultLine2 += Selling_City != null ? ", " + Selling_City : string.Empty;
-            cdSearchResultLine2 += Selling_State != null ? ", " + Selling_State : string.Empty;
-            return cdSearchResultLine2;
+            string fullAddress = Selling_Address_Line_1;
+            fullAddress += Selling_Address_Number != null ? ", " + Selling_Address_Number : string.Empty;
+            fullAddress += Selling_Address_Line_2 != null ? ", " + Selling_Address_Line_2 : string.Empty;
+            fullAddress += Selling_City != null ? ", " + Selling_City : string.Empty;
+            fullAddress += Selling_State != null ? ", " + Selling_State : string.Empty;
+            return fullAddress;
         }
 
     }

@@ -29,7 +29,7 @@ namespace AntiRupture.Droid
 
         }
 
-        public static void ShowLoadingView(Activity view, ImageView loadIconView, RotateAnimation loadAnimation, RelativeLayout loadingView, int backgroundColor = Resource.Color.background_dimmer)
+        public static void ShowLoadingView(Activity activity, ImageView loadIconView, RotateAnimation loadAnimation, RelativeLayout loadingView, int backgroundColor = Resource.Color.background_dimmer)
         {
             try
             {
@@ -46,11 +46,11 @@ namespace AntiRupture.Droid
             try
             {
                 loadingView.SetBackgroundResource(backgroundColor);
-                view.AddContentView(loadingView, new Android.Views.ViewGroup.LayoutParams(
+                activity.AddContentView(loadingView, new Android.Views.ViewGroup.LayoutParams(
                         Android.Views.ViewGroup.LayoutParams.MatchParent,
                         Android.Views.ViewGroup.LayoutParams.MatchParent)
                     );
-                view.Window.SetFlags(Android.Views.WindowManagerFlags.NotTouchable, Android.Views.WindowManagerFlags.NotTouchable);
+                activity.Window.SetFlags(Android.Views.WindowManagerFlags.NotTouchable, Android.Views.WindowManagerFlags.NotTouchable);
 
                 loadingView.BringToFront();
                 loadIconView.StartAnimation(loadAnimation);

@@ -126,8 +126,8 @@ namespace AntiRupture.Droid
 
 			try
 			{
-				var valueInHex = CryptographyHelper.Encrypt(value, "ENCRYPTION_KEY_PLACEHOLDER");
-	            var bytes = Android.Util.Base64.Decode(valueInHex, Base64Flags.Default);
+				var valueInBase64 = CryptographyHelper.Encrypt(value, "ENCRYPTION_KEY_PLACEHOLDER");
+	            var bytes = Android.Util.Base64.Decode(valueInBase64, Base64Flags.Default);
 
 	            var thekey = new SecretKeySpec(bytes, 0, bytes.Length, "AES");
 				var entry = new KeyStore.SecretKeyEntry(thekey);
@@ -167,9 +167,9 @@ namespace AntiRupture.Droid
 				var pp = new KeyStore.PasswordProtection(_internalPassword);
 
 	            var thekey = (ks.GetEntry(alias, pp) as KeyStore.SecretKeyEntry).SecretKey;
-				var valueInHex = Android.Util.Base64.EncodeToString(thekey.GetEncoded(), Base64Flags.Default);
+				var valueInBase64 = Android.Util.Base64.EncodeToString(thekey.GetEncoded(), Base64Flags.Default);
 
-				return CryptographyHelper.Decrypt(valueInHex, "ENCRYPTION_KEY_PLACEHOLDER");
+				return CryptographyHelper.Decrypt(valueInBase64, "ENCRYPTION_KEY_PLACEHOLDER");
 	        }
 			catch (Exception)
 			{
