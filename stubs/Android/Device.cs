@@ -1,6 +1,6 @@
 // Stand-in of the phone the app runs on: its UI thread, the app's resources (read from the app's
 // Resources folder), the activity stack, dialogs, network, location, GPS and heading, and the
-// device commands of PLAN section 5. After each command it runs the app until it is idle and
+// device commands listed in the README. After each command it runs the app until it is idle and
 // prints the screen.
 using System;
 using System.Collections.Generic;
